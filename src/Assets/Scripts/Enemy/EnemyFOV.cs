@@ -1,0 +1,10 @@
+using UnityEngine;
+using Mirror;
+
+public class EnemyFOV : FOV
+{
+    void Start()
+    {
+        StartCoroutine(FindTargetsWithDelay());
+    }
+}
