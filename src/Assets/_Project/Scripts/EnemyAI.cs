@@ -270,6 +270,7 @@ public class EnemyAI : NetworkBehaviour
     [Server]
     private IEnumerator StandUpState()
     {
+        _enemyRagdoll.StartGetUpSequence();
         _enemyRagdoll.CmdDisableRagdoll();
 
         // Re-enable movement and animations

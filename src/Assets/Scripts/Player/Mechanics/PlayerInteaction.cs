@@ -1,4 +1,3 @@
-using Player.Scripts;
 using UnityEngine;
 
 public class PlayerInteraction : FOV
