@@ -283,7 +283,7 @@ public static class World
             destination.AddComponent<SphereCollider>().isTrigger = true;
         }
         Place(TestItemPrefab, -10, 0.2f, -8);
-        Place(TestItemPrefab, -12, 0.2f, -8);
+        Place(TestItemPrefab, -8, 0.2f, -8);
         Place(CratePrefab, -6, 0.5f, -10);
         Place(DraggableCratePrefab, -10, 0.5f, -14);
     }

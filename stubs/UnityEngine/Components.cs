@@ -50,6 +50,13 @@ namespace UnityEngine
             _pressed.Add(key);
         }
 
+        internal static void Reset()
+        {
+            _held.Clear();
+            _pressed.Clear();
+            EndFrame();
+        }
+
         internal static void EndFrame()
         {
             _down.Clear();

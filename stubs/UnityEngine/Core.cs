@@ -355,8 +355,7 @@ namespace UnityEngine
             }
             _coroutines.Clear();
             Time.time = 0;
-            Input.EndFrame();
-            Input.EndFrame();
+            Input.Reset();
         }
 
         private static List<MonoBehaviour> Behaviours() =>

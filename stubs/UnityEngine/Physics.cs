@@ -143,7 +143,7 @@ namespace UnityEngine
             foreach (Collider c in Colliders().Where(c => !c.isTrigger && (layerMask & 1 << c.gameObject.layer) != 0 && !c.Contains(origin)))
             {
                 float distance = c.RayDistance(ray);
-                if (distance <= best)
+                if (distance <= best && distance < float.PositiveInfinity)
                 {
                     best = distance;
                     hitInfo = new RaycastHit { point = ray.GetPoint(distance), distance = distance, collider = c };
