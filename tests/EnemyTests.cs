@@ -52,6 +52,24 @@ public class EnemyTests : GameTest
 
         Do("wait 3");
         Assert.Equal(State.Patrol, Enemy.CurrentState);
+
+        Do("wait 1.5");
+        Put(Enemy, LocalPlayer.transform.position.x, LocalPlayer.transform.position.z + 3.5f, 180);
+        Do("wait 1.2");
+        Assert.True(health.isDead);
+        Do("wait 5");
+        Assert.Equal(PlayerMovement.PlayerState.Death, PlayerState);
+    }
+
+    [Fact]
+    public void NoiseIgnoredWhileChasing()
+    {
+        EnterGame();
+        Put(Enemy, -8, -3, 180);
+        Do("wait 0.3");
+        Enemy.GetComponent<EnemyNoiseListener>().DetectNoise(new Vector3(0, 0, 0));
+        Do("wait 0.1");
+        Assert.Equal(State.Chase, Enemy.CurrentState);
     }
 
     [Fact]
