@@ -44,7 +44,6 @@ namespace Mirror
     public class NetworkBehaviour : MonoBehaviour
     {
         public bool isServer => NetworkServer.active;
-        public bool isClient => NetworkClient.active;
         public bool isLocalPlayer => GetComponentInParent<NetworkIdentity>()?.isLocalPlayer ?? false;
 
         public virtual void OnStartServer()
@@ -77,7 +76,6 @@ namespace Mirror
 
     public static class NetworkClient
     {
-        public static bool active { get; internal set; }
         public static NetworkIdentity localPlayer { get; internal set; }
     }
 
@@ -184,7 +182,6 @@ namespace Mirror
             connections.Clear();
             _disconnecting.Clear();
             active = false;
-            NetworkClient.active = false;
             NetworkClient.localPlayer = null;
         }
     }
@@ -214,7 +211,6 @@ namespace Mirror
             NetworkServer.Start();
             OnStartServer();
             ServerChangeScene(onlineScene);
-            NetworkClient.active = true;
             ConnectClient();
             OnClientConnect();
         }

@@ -385,7 +385,7 @@ namespace UnityEngine
             }
         }
 
-        public static void Send(Component target, string message, params object[] args)
+        internal static void Send(Component target, string message, params object[] args)
         {
             Type type = target.GetType();
             if (!_methods.TryGetValue((type, message), out MethodInfo method))
@@ -411,7 +411,7 @@ namespace UnityEngine
             }
         }
 
-        public static void SendMessage(GameObject go, string message, params object[] args)
+        internal static void SendMessage(GameObject go, string message, params object[] args)
         {
             foreach (Component c in go._components.ToList())
             {

@@ -16,7 +16,6 @@ namespace UnityEngine
     {
         public Vector3 linearVelocity;
         public bool isKinematic;
-        public bool useGravity = true;
         public float linearDamping;
         internal Vector3 _force;
 
@@ -215,7 +214,7 @@ namespace UnityEngine
             List<Collider> colliders = Colliders();
             foreach (Rigidbody rb in Engine.LiveObjects().SelectMany(go => go._components.OfType<Rigidbody>()).Where(rb => !rb.isKinematic))
             {
-                rb.linearVelocity += (rb._force + (rb.useGravity ? Gravity : Vector3.zero)) * dt;
+                rb.linearVelocity += (rb._force + Gravity) * dt;
                 rb.linearVelocity *= Math.Max(0f, 1f - rb.linearDamping * dt);
                 rb._force = Vector3.zero;
                 rb.transform.position += rb.linearVelocity * dt;
