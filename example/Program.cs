@@ -28,7 +28,7 @@ public static class Program
         {
             Run(words);
         }
-        catch (Exception e) when (e is FormatException || e is IndexOutOfRangeException || e is ArgumentException || e is System.Collections.Generic.KeyNotFoundException)
+        catch (Exception e)
         {
             Console.WriteLine($"Cannot do '{line}': {e.Message}");
         }

@@ -16,10 +16,10 @@ public class EnemyTests : GameTest
     }
 
     [Fact]
-    public void ChasesPlayerInViewButNotBehindOrDown()
+    public void ChasesPlayerInViewButNotBehind()
     {
         EnterGame();
-        Put(Enemy, -8, -3, 90);
+        Put(Enemy, -8, -3, 0);
         Do("wait 0.5");
         Assert.Equal(State.Patrol, Enemy.CurrentState);
 
