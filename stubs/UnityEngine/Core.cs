@@ -199,7 +199,7 @@ namespace UnityEngine
             }
         }
 
-        public Transform root => _parent == null ? this : _parent.root;
+        internal Transform root => _parent == null ? this : _parent.root;
         internal IEnumerable<Transform> Children => _children;
 
         internal IEnumerable<Transform> SelfAndDescendants()

@@ -122,7 +122,6 @@ namespace UnityEngine
         public Vector3 point;
         public float distance;
         public Collider collider;
-        public Transform transform => collider.transform;
     }
 
     public static class Physics
