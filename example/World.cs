@@ -165,7 +165,6 @@ public static class World
         Set(ragdoll, "knockoutTime", 3f);
         Set(ragdoll, "ragdollRigidbodies", new[] { hipsBody });
         Inventory inventory = player.AddComponent<Inventory>();
-        Set(inventory, "maxInventorySlots", 1);
         Set(inventory, "testItemPrefab", TestItemPrefab);
         player.AddComponent<PlayerNetwork>();
         player.AddComponent<PlayerSceneHandler>();

@@ -20,13 +20,22 @@ public class ItemTests : GameTest
     }
 
     [Fact]
-    public void FullInventoryAndUnknownItemsAreRefused()
+    public void ItemsOfOneKindStackUntilFullAndUnknownItemsAreRefused()
     {
         EnterGame();
         Do("press Space", "wait 0.2");
-        SmallItem other = WorldItems[0];
-        Inventory.CmdAddItem(other.gameObject);
+        Inventory.CmdAddItem(WorldItems[0].gameObject);
+        Do("wait 0.02");
+        Assert.Equal(2, Inventory.inventory.Count);
+        Assert.Empty(WorldItems);
+
+        for (int i = 0; i < 3; i++)
+        {
+            Inventory.CmdAddItem(Object.Instantiate(World.TestItemPrefab));
+        }
+        Do("wait 0.02");
         Assert.Contains("Inventory is full", Log);
+        SmallItem other = Assert.Single(WorldItems);
 
         Inventory.inventory.Clear();
         World.Set(other, "IdentifierName", "Rock");
@@ -108,5 +117,23 @@ public class ItemTests : GameTest
 
         Do("press G", "wait 0.1");
         Assert.False(line.enabled);
+    }
+
+    [Fact]
+    public void DestroyedDraggedCrateLeavesTheOthersPulled()
+    {
+        EnterGame();
+        Put(LocalPlayer.transform, -10, -12.5f);
+        LocalPlayer.GetComponentInChildren<Animator>().transform.rotation = Quaternion.Euler(0, 180, 0);
+        DraggableItem first = Find<DraggableItem>();
+        Do("wait 0.2", "press F", "wait 0.1");
+        Put(first, -12, -14);
+        GameObject second = Object.Instantiate(World.DraggableCratePrefab, new Vector3(-10, 0.5f, -14), Quaternion.identity);
+        Do("wait 0.2", "press F", "wait 0.1");
+
+        Object.Destroy(first.gameObject);
+        Do("hold W", "wait 1.5", "release W", "wait 1");
+        Assert.True(second.transform.position.z > -13.5f);
+        Assert.DoesNotContain("Error", Log);
     }
 }

@@ -29,6 +29,11 @@ public class PlayerTests : GameTest
 
         Do("release W", "wait 1");
         Assert.Equal(Vector3.zero, Body.linearVelocity);
+
+        Do("hold W", "wait 0.5");
+        LocalPlayer.GetComponent<PlayerMovement>().canMove = false;
+        Do("wait 1");
+        Assert.Equal(Vector3.zero, Body.linearVelocity);
     }
 
     [Fact]
@@ -60,11 +65,31 @@ public class PlayerTests : GameTest
         SmallItem item = Find<SmallItem>();
         Put(item, LocalPlayer.transform.position.x, LocalPlayer.transform.position.z + 1.2f);
         item.ThrowItem(-Vector3.forward, 5);
+        Vector3 push = PushFrom(item);
+        Assert.True(push.z < 0);
+        Assert.Equal(0, push.x, 2);
         Do("wait 0.5");
         Assert.Equal(State.Ragdoll, PlayerState);
 
         Do("wait 4");
         Assert.Equal(State.Walk, PlayerState);
+
+        LargeItem crate = Find<LargeItem>();
+        Put(crate, LocalPlayer.transform.position.x + 1.5f, LocalPlayer.transform.position.z);
+        crate.KickItem(-Vector3.right, 0, 5);
+        push = PushFrom(crate);
+        Assert.True(push.x < 0);
+        Assert.Equal(0, push.z, 2);
+    }
+
+    // Runs the game until the item hits something and gives the push the player took.
+    private static Vector3 PushFrom(Item item)
+    {
+        for (int i = 0; i < 50 && item.isInMotion; i++)
+        {
+            Do("wait 0.02");
+        }
+        return Body.linearVelocity;
     }
 
     [Fact]

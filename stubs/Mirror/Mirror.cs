@@ -43,7 +43,7 @@ namespace Mirror
 
     public class NetworkBehaviour : MonoBehaviour
     {
-        public bool isServer => NetworkServer.active;
+        public bool isServer => NetworkServer.active && GetComponentInParent<NetworkIdentity>()?.netId > 0;
         public bool isLocalPlayer => GetComponentInParent<NetworkIdentity>()?.isLocalPlayer ?? false;
 
         public virtual void OnStartServer()

@@ -56,7 +56,7 @@ namespace UnityEngine
             GameObject go = obj as GameObject ?? (obj as Component)?.gameObject;
             if (go != null)
             {
-                Engine.DestroyObject(go);
+                Engine._toDestroy.Add(go);
             }
         }
 
@@ -86,7 +86,7 @@ namespace UnityEngine
             Engine._objects.Add(this);
         }
 
-        public Transform transform => (Transform)_components[0];
+        public Transform transform => _destroyed ? throw new NullReferenceException($"The object of type 'GameObject' has been destroyed but you are still trying to access it.") : (Transform)_components[0];
 
         public T AddComponent<T>() where T : Component, new()
         {
@@ -268,6 +268,7 @@ namespace UnityEngine
     {
         internal static readonly List<GameObject> _objects = new List<GameObject>();
         internal static readonly List<Coroutine> _coroutines = new List<Coroutine>();
+        internal static readonly List<GameObject> _toDestroy = new List<GameObject>();
         internal static readonly Dictionary<string, Action> _scenes = new Dictionary<string, Action>();
         internal static int _frame;
         private static readonly Dictionary<(Type, string), MethodInfo> _methods = new Dictionary<(Type, string), MethodInfo>();
@@ -342,6 +343,8 @@ namespace UnityEngine
                 }
             }
             _coroutines.RemoveAll(c => c._done);
+            _toDestroy.ForEach(DestroyObject);
+            _toDestroy.Clear();
             Mirror.NetworkServer.CheckSyncVars();
             Input.EndFrame();
         }
@@ -354,6 +357,7 @@ namespace UnityEngine
                 DestroyObject(go);
             }
             _coroutines.Clear();
+            _toDestroy.Clear();
             Time.time = 0;
             Input.Reset();
         }
@@ -425,6 +429,7 @@ namespace UnityEngine
             {
                 return;
             }
+            go.transform.parent = null;
             foreach (Transform t in go.transform.SelfAndDescendants().ToList())
             {
                 t.gameObject._destroyed = true;
@@ -434,7 +439,6 @@ namespace UnityEngine
                 }
                 _objects.Remove(t.gameObject);
             }
-            go.transform.parent = null;
         }
 
         internal static void LoadScene(string name)

@@ -19,7 +19,7 @@ public class GameStateManager : NetworkBehaviour
         if(Instance == null)
         {
             Instance = this;
-            if (isServer)
+            if (NetworkServer.active)
             {
                 DontDestroyOnLoad(gameObject);
             }

@@ -66,7 +66,7 @@ public class LargeItem : Item
             if ((enemyLayerMask.value & 1 << collider.gameObject.layer) != 0)
             {
                 collider.gameObject.GetComponentInParent<EnemyRagdoll>().CmdEnableRagdoll();
-                collider.gameObject.GetComponent<Rigidbody>().AddForceAtPosition(contactPoint * hitForce * 4, contactPoint, ForceMode.Impulse);
+                collider.gameObject.GetComponent<Rigidbody>().AddForceAtPosition((contactPoint - transform.position).normalized * hitForce * 4, contactPoint, ForceMode.Impulse);
                 CmdChangeIsInMotion(false);
                 ImpactItem();
             }
@@ -77,7 +77,7 @@ public class LargeItem : Item
                 && collider.gameObject.GetComponentInParent<PlayerRagdoll>() != null)
             {
                 collider.gameObject.GetComponentInParent<PlayerRagdoll>().CmdEnableRagdoll();
-                collider.gameObject.GetComponent<Rigidbody>().AddForceAtPosition(contactPoint * hitForce, contactPoint, ForceMode.Impulse);
+                collider.gameObject.GetComponent<Rigidbody>().AddForceAtPosition((contactPoint - transform.position).normalized * hitForce, contactPoint, ForceMode.Impulse);
                 CmdChangeIsInMotion(false);
                 ImpactItem();
             }

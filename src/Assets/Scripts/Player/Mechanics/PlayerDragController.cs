@@ -70,7 +70,7 @@ public class PlayerDragController : NetworkBehaviour
         {
             if (obj == null)
             {
-                return;
+                continue;
             }
 
             var rb = obj.GetComponent<Rigidbody>();
@@ -97,7 +97,7 @@ public class PlayerDragController : NetworkBehaviour
         for (int i = 0; i < _currentDraggedObjects.Count; i++)
         {
             int index = 1 + (i * 2);
-            positions[index] = _currentDraggedObjects[i].transform.position;
+            positions[index] = _currentDraggedObjects[i] ? _currentDraggedObjects[i].transform.position : positions[0];
             positions[index + 1] = positions[0];
         }
 

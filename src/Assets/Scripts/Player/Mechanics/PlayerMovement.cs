@@ -133,6 +133,11 @@ public class PlayerMovement : NetworkBehaviour
             _horizontalInput = Input.GetAxisRaw("Horizontal");
             _verticalInput = Input.GetAxisRaw("Vertical");
         }
+        else
+        {
+            _horizontalInput = 0f;
+            _verticalInput = 0f;
+        }
     }
 
     private void HandleStateTransitions()

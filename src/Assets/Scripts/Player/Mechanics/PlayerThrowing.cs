@@ -49,7 +49,7 @@ public class PlayerThrowing : NetworkBehaviour
     void CmdThrowItem(Vector3 direction)
     {
         GameObject prefab = _inventory.GetFirstGameObjectInInventory();
-        if (prefab == null)
+        if (prefab == null || isOnCooldown)
         {
             return;
         }

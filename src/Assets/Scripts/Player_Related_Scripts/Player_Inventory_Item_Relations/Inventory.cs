@@ -6,7 +6,7 @@ using UnityEngine;
 public class Inventory : NetworkBehaviour
 {
     [Header("Inventory Information")]
-    public Dictionary<GameObject, int> inventory = new Dictionary<GameObject, int>();
+    public List<KeyValuePair<GameObject, int>> inventory = new List<KeyValuePair<GameObject, int>>();
 
     [SerializeField] int maxInventorySlots = 4;
 
@@ -31,7 +31,7 @@ public class Inventory : NetworkBehaviour
 
             if (foundItemInPrefabs)
             {
-                inventory.Add(foundItemInPrefabs, smallObject.durability);
+                inventory.Add(new KeyValuePair<GameObject, int>(foundItemInPrefabs, smallObject.durability));
                 NetworkServer.Destroy(worldItem);
                 Destroy(worldItem);
             }
@@ -49,7 +49,7 @@ public class Inventory : NetworkBehaviour
             return;
         }
 
-        inventory.Remove(inventory.First().Key);
+        inventory.RemoveAt(0);
     }
 
     #region Player Inventory Helper Functions

@@ -36,7 +36,7 @@ public class SmallItem : Item
         {
             collider.gameObject.GetComponentInParent<EnemyRagdoll>().CmdEnableRagdoll();
 
-            Vector3 forceApplied = collisionPoint * hitForce * 4;
+            Vector3 forceApplied = (collisionPoint - transform.position).normalized * hitForce * 4;
             collider.gameObject.GetComponent<Rigidbody>().AddForceAtPosition(forceApplied, collisionPoint, ForceMode.Impulse);
 
             CmdChangeIsInMotion(false);
@@ -48,7 +48,7 @@ public class SmallItem : Item
             {
                 collider.gameObject.GetComponentInParent<PlayerRagdoll>().CmdEnableRagdoll();
 
-                Vector3 forceApplied = collisionPoint * hitForce;
+                Vector3 forceApplied = (collisionPoint - transform.position).normalized * hitForce;
                 collider.gameObject.GetComponent<Rigidbody>().AddForceAtPosition(forceApplied, collisionPoint, ForceMode.Impulse);
 
                 CmdChangeIsInMotion(false);
