@@ -86,7 +86,7 @@ namespace UnityEngine
             Engine._objects.Add(this);
         }
 
-        public Transform transform => _destroyed ? throw new NullReferenceException($"The object of type 'GameObject' has been destroyed but you are still trying to access it.") : (Transform)_components[0];
+        public Transform transform => _destroyed ? throw new NullReferenceException("The object of type 'GameObject' has been destroyed but you are still trying to access it.") : (Transform)_components[0];
 
         public T AddComponent<T>() where T : Component, new()
         {
