@@ -25,9 +25,9 @@ public class NoiseEmitter : NetworkBehaviour
         Collider[] overlappingSpheres = Physics.OverlapSphere(transform.position, currentNoise);
         foreach (Collider listener in overlappingSpheres)
         {
-            if (listener.TryGetComponent(out NoiseListener noiseListerner))
+            if (listener.TryGetComponent(out NoiseListener noiseListener))
             {
-                noiseListerner.DetectNoise(transform.position);
+                noiseListener.DetectNoise(transform.position);
             }
         }
     }

@@ -294,8 +294,8 @@ public class EnemyAI : NetworkBehaviour
                                               destinationSearchRadius, destinationLayerMask);
         if (destinationObjects.Length > 0)
         {
-            Transform newDestinations = destinationObjects[Random.Range(0, destinationObjects.Length)].transform;
-            _agent.SetDestination(newDestinations.position);
+            Transform newDestination = destinationObjects[Random.Range(0, destinationObjects.Length)].transform;
+            _agent.SetDestination(newDestination.position);
         }
     }
 

@@ -38,11 +38,11 @@ public class LargeItem : Item
         int number = Random.Range(0, maxItemSpawn + 1);
         for (int i = 0; i < number; i++)
         {
-            int itemIter = Random.Range(0, crateItems.Count);
-            var itemTemp = Instantiate(crateItems[itemIter], transform.position, Quaternion.identity);
-            NetworkServer.Spawn(itemTemp);
+            int itemIndex = Random.Range(0, crateItems.Count);
+            var spawnedItem = Instantiate(crateItems[itemIndex], transform.position, Quaternion.identity);
+            NetworkServer.Spawn(spawnedItem);
             //Very Simple force added
-            Rigidbody itemRb = itemTemp.GetComponent<Rigidbody>();
+            Rigidbody itemRb = spawnedItem.GetComponent<Rigidbody>();
             if (itemRb)
             {
                 itemRb.AddForce(Vector3.up * 5, ForceMode.Impulse);
