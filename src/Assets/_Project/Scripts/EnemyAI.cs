@@ -209,7 +209,7 @@ public class EnemyAI : NetworkBehaviour
 
         while (CurrentState == EnemyState.Investigate)
         {
-            // Once it reaches a _lastKnownTargetPosition destination close enough to the check,
+            // Once it reaches a destination close enough to the check,
             // go back to patrol
             if (_agent.remainingDistance < 0.5f)
             {
@@ -242,7 +242,7 @@ public class EnemyAI : NetworkBehaviour
             yield return null;
         }
 
-        // Ignore target position by _lastKnownTargetPosition arbitrary
+        // Ignore target position by an arbitrary
         // amount to give the player some room to keep dodging the enemy
         Vector3 dodgingLocation = transform.position - transform.forward * 3;
         _agent.SetDestination(dodgingLocation);
@@ -288,7 +288,7 @@ public class EnemyAI : NetworkBehaviour
     [Server]
     private void FindNewDestination()
     {
-        // Find a random target's transform to pass in as a new _lastKnownTargetPosition
+        // Find a random target's transform to pass in as a new destination
         // for the enemy to move to
         Collider[] destinationObjects = Physics.OverlapSphere(transform.position,
                                               destinationSearchRadius, destinationLayerMask);
