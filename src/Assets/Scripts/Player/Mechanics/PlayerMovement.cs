@@ -414,7 +414,7 @@ public class PlayerMovement : NetworkBehaviour
             
             if (_isCrouching)
             {
-                targetRotation *= Quaternion.Euler(0, crouchRotationOffset, 0);
+                targetRotation *= _crouchRotationOffset;
             }
 
             playerObj.rotation = Quaternion.Slerp(playerObj.rotation, targetRotation, Time.deltaTime * rotationSpeed);
@@ -452,7 +452,7 @@ public class PlayerMovement : NetworkBehaviour
             _anim.SetLayerWeight(1, 1f);
             _anim.SetLayerWeight(2, 1f);
 
-            var targetForward = playerObj.transform.forward.normalized;
+            var targetForward = playerObj.forward.normalized;
             var targetVelocity = _rb.linearVelocity.normalized;
             
             var angle = Vector3.Angle(targetForward, targetVelocity);
