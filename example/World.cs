@@ -1,5 +1,5 @@
 // Does Unity's part for the game's scripts: builds the prefabs and the three scenes in code (Unity loads
-// them from assets), with the inspector values every job runs with.
+// them from assets), with the inspector values the game runs with.
 using System;
 using System.Collections.Generic;
 using System.Reflection;

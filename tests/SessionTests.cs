@@ -20,7 +20,7 @@ public class SessionTests : GameTest
     }
 }
 
-public class SessionJobTests : GameTest
+public class SessionPlayerTests : GameTest
 {
     private static PlayerMovement[] Players => Engine.LiveObjects().Select(go => go.GetComponent<PlayerMovement>()).Where(p => p != null).ToArray();
 
